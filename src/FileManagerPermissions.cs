@@ -60,9 +60,9 @@ namespace UtilsCommon {
                     if (_currentUser.User.Equals(currentRule.IdentityReference) || 
                                             _currentPrincipal.IsInRole((SecurityIdentifier)currentRule.IdentityReference)) {
                         if (currentRule.AccessControlType.Equals(AccessControlType.Deny)) {
-                            // A rule counts only if it covers every requested bit. For example,
-                            // with right = Read | Write, a rule for Read alone is ignored.
-                            if ((currentRule.FileSystemRights & right) == right) {
+                            // A deny rule counts if it covers any requested bit. For example,
+                            // with right = Read | Write, a rule denying Write alone denies access.
+                            if ((currentRule.FileSystemRights & right) != 0) {
                                 if (currentRule.IsInherited) {
                                     inheritedDeny = true;
                                 } else { // Non inherited "deny" takes overall precedence.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 
@@ -118,6 +119,7 @@ namespace UtilsCommon {
             return logConcurrentQueue.Count.ToString();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         static void ThreadStart() {
             if(logThreadProcess == null || !logThreadProcess.IsAlive) {
                 
@@ -157,12 +159,13 @@ namespace UtilsCommon {
                             builder.Append(text + "\n");
                         }
 
-                        // If the lock is not obtained within 10 s, the text stays in builder and
-                        // goes out with the next batch.
+                        // If the lock is not obtained within 10 s or the write fails, the text
+                        // stays in builder and goes out with the next batch.
                         if (builder.Length > 0 && Monitor.TryEnter(GetLogFileWriteLock(), 10000)) {
                             try {
-                                WriteStringToFile(builder.ToString());
-                                builder.Clear();
+                                if (WriteStringToFile(builder.ToString())) {
+                                    builder.Clear();
+                                }
                             } finally {
                                 Monitor.Exit(GetLogFileWriteLock());
                             }

@@ -206,7 +206,7 @@ namespace UtilsCommon {
         public WebRequestToolResponse send(bool ignorePreviousResponse = false) {
             
             // After the first send, later calls return the stored _response without a new request
-            // unless ignorePreviousResponse is true. That stored value stays null if the first
+            // unless ignorePreviousResponse is true. That stored value stays null if the last
             // send failed writing the body.
             if (_request != null) {
 
@@ -214,6 +214,7 @@ namespace UtilsCommon {
                     return _response;
                 }
                 _request = null;
+                _response = null;
             }
 
             // _url must be an http or https address for the cast to HttpWebRequest.
@@ -255,8 +256,9 @@ namespace UtilsCommon {
             }
 
             // A WebException while writing the body records its status and returns null. Any other
-            // exception returns null and leaves _status as it was.
-            if (_body != null) {
+            // exception returns null with _status UnknownError. HttpWebRequest sends no body with
+            // GET, so get(body) writes none.
+            if (_body != null && _method != "GET") {
 
                 try {
                     using (var stream = _request.GetRequestStream()) {
@@ -271,6 +273,7 @@ namespace UtilsCommon {
                     Console.WriteLine("[WebRequestTool] - write to stream WebException (proxy: "+_proxy_url+"): " + ex.Message);
                     return null;
                 } catch(Exception) {
+                    _status = WebExceptionStatus.UnknownError;
                     return null;
                 }
             }

@@ -124,6 +124,7 @@ namespace UtilsCommon
             }
             catch (Exception)
             {
+                this.close();
             }
         }
 
@@ -151,9 +152,8 @@ namespace UtilsCommon
         {
             if (this._string == null)
             {
-                // Skips decoding when the body was already read but yielded no bytes, in which
-                // case null is returned.
-                if (this._bytes != null || !this._isParsed)
+                // Skips decoding when the body yields no bytes, in which case null is returned.
+                if (this._bytes != null || (!this._isParsed && bodyBytes() != null))
                 {
                     this._string = Encoding.UTF8.GetString(bodyBytes());
                 }

@@ -42,6 +42,12 @@ namespace UtilsCommon.Tests {
             Assert.True(response.isSuccessful());
             Assert.Equal("{\"a\":1}", response.bodyString());
             Assert.Equal(1, (int)response.bodyJson()["a"]);
+
+            // HttpWebRequest sends no body with GET, so the body of get(body) is not written.
+            var withBody = new WebRequestTool().url(server.Url)
+                .get(WebRequestToolBody.createTextBody("q=1")).send();
+            Assert.Equal(200, withBody.httpCode());
+            Assert.Equal("GET", server.Requests[1].request.HttpMethod);
         }
 
         [Fact]
