@@ -21,10 +21,10 @@ namespace UtilsCommon
         private string _string;
         
         /// <summary>
-        /// When z is true the body is read eagerly and the connection closed; when false the caller
-        /// reads the body later and must close it.
+        /// When readBody is true the body is read eagerly and the connection closed; when false the
+        /// caller reads the body later and must close it.
         /// </summary>
-        public WebRequestToolResponse(WebRequestTool source, bool z = true)
+        public WebRequestToolResponse(WebRequestTool source, bool readBody = true)
         {
             this._source = source;
             try
@@ -33,7 +33,7 @@ namespace UtilsCommon
                 this._httpCode = (int)this._response.StatusCode;
                 this._contentType = this._response.ContentType;
                 this._contentLength = this._response.ContentLength;
-                this._bytes = (z ? this.bodyBytes() : null);
+                this._bytes = (readBody ? this.bodyBytes() : null);
             }
             catch (WebException e)
             {
@@ -41,30 +41,10 @@ namespace UtilsCommon
                 // Error statuses such as 404 arrive as WebException carrying the response; with no
                 // response at all (network failure) the code becomes 0 and length 0.
                 this._response = (HttpWebResponse)e.Response;
-                WebRequestToolResponse g = this;
-                HttpWebResponse h = this._response;
-                int i;
-                if (h == null)
-                {
-                    i = 0;
-                }
-                else
-                {
-                    i = (int)h.StatusCode;
-                }
-                g._httpCode = i;
+                this._httpCode = ((this._response == null) ? 0 : (int)this._response.StatusCode);
                 this._contentType = ((this._response == null) ? null : this._response.ContentType);
-                long contentLength;
-                if (this._response != null)
-                {
-                    contentLength = this._response.ContentLength;
-                }
-                else
-                {
-                    contentLength = 0L;
-                }
-                this._contentLength = contentLength;
-                this._bytes = (z ? this.bodyBytes() : null);
+                this._contentLength = ((this._response == null) ? 0L : this._response.ContentLength);
+                this._bytes = (readBody ? this.bodyBytes() : null);
             }
         }
 
@@ -80,9 +60,8 @@ namespace UtilsCommon
 
         public bool isSuccessful()
         {
-            int httpCode = this._httpCode;
             // Only 2xx codes count as success, so a code of 0 is a failure.
-            return httpCode >= 200 && httpCode < 300;
+            return this._httpCode >= 200 && this._httpCode < 300;
         }
 
         public string bodyContentType()
@@ -109,12 +88,12 @@ namespace UtilsCommon
             try
             {
                 byte[] buffer = new byte[1024];
-                int i;
+                int bytesRead;
                 using (MemoryStream ms = new MemoryStream())
                 {
-                    while ((i = bodyStream().Read(buffer, 0, buffer.Length)) > 0)
+                    while ((bytesRead = bodyStream().Read(buffer, 0, buffer.Length)) > 0)
                     {
-                        ms.Write(buffer, 0, i);
+                        ms.Write(buffer, 0, bytesRead);
                     }
                     // Read in 1024-byte chunks; a 2500-byte body takes three reads of 1024, 1024
                     // and 452. The response is closed once fully read.
