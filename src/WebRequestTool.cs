@@ -91,8 +91,8 @@ namespace UtilsCommon {
             return _accept;
         }
 
-        public WebRequestTool accept(string str) {
-            this._accept = str;
+        public WebRequestTool accept(string accept) {
+            this._accept = accept;
             return this;
         }
 
@@ -100,8 +100,8 @@ namespace UtilsCommon {
             return _url;
         }
 
-        public WebRequestTool url(string str) {
-            this._url = str;
+        public WebRequestTool url(string url) {
+            this._url = url;
             return this;
         }
 
@@ -152,23 +152,23 @@ namespace UtilsCommon {
             return _headers;
         }
 
-        public WebRequestTool headers(WebRequestToolHeader funHeader) {
-            this._headers = funHeader;
+        public WebRequestTool headers(WebRequestToolHeader headers) {
+            this._headers = headers;
             return this;
         }
 
-        public WebRequestTool setHeader(string str, string str2) {
-            _headers.set(str, str2);
+        public WebRequestTool setHeader(string name, string value) {
+            _headers.set(name, value);
             return this;
         }
 
-        public WebRequestTool addHeader(string str, string str2) {
-            _headers.add(str, str2);
+        public WebRequestTool addHeader(string name, string value) {
+            _headers.add(name, value);
             return this;
         }
 
-        public WebRequestTool removeHeader(string str) {
-            _headers.removeAll(str);
+        public WebRequestTool removeHeader(string name) {
+            _headers.removeAll(name);
             return this;
         }
 

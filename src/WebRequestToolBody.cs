@@ -36,12 +36,12 @@ namespace UtilsCommon
             return this._string;
         }
 
-        public WebRequestToolBody @string(string str)
+        public WebRequestToolBody @string(string text)
         {
-            this._string = str;
+            this._string = text;
             // Setting text also replaces the raw bytes with its UTF-8 encoding, e.g. "é" gives two
             // bytes; a null string throws here.
-            this._bytes = Encoding.UTF8.GetBytes(str);
+            this._bytes = Encoding.UTF8.GetBytes(text);
             return this;
         }
 
@@ -73,19 +73,19 @@ namespace UtilsCommon
             return httpBody;
         }
 
-        public static WebRequestToolBody createTextBody(string str)
+        public static WebRequestToolBody createTextBody(string text)
         {
             WebRequestToolBody httpBody = new WebRequestToolBody();
             httpBody.contentType("text/plain; charset=utf-8");
-            httpBody.@string(str);
+            httpBody.@string(text);
             return httpBody;
         }
 
-        public static WebRequestToolBody createJsonBody(string str)
+        public static WebRequestToolBody createJsonBody(string json)
         {
             WebRequestToolBody httpBody = new WebRequestToolBody();
             httpBody.contentType("application/json");
-            httpBody.@string(str);
+            httpBody.@string(json);
             return httpBody;
         }
     }

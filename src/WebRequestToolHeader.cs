@@ -16,11 +16,11 @@ namespace UtilsCommon
         {
         }
 
-        private string checkValue(string str, string str2)
+        private string checkValue(string name, string value)
         {
-            if (str2 != null)
+            if (value != null)
             {
-                return str2;
+                return value;
             }
             return "";
         }
@@ -30,48 +30,48 @@ namespace UtilsCommon
             return this._namesAndValues;
         }
 
-        public string get(string str)
+        public string get(string name)
         {
             // Scans from the last pair backwards, so with duplicate names the most recently added
             // value wins; names compare case-insensitively. Throws on a null name.
-            for (int a = this._namesAndValues.Count - 2; a >= 0; a -= 2)
+            for (int i = this._namesAndValues.Count - 2; i >= 0; i -= 2)
             {
-                if (str.Equals(this._namesAndValues[a].ToString(), StringComparison.InvariantCultureIgnoreCase))
+                if (name.Equals(this._namesAndValues[i].ToString(), StringComparison.InvariantCultureIgnoreCase))
                 {
-                    return this._namesAndValues[a + 1].ToString();
+                    return this._namesAndValues[i + 1].ToString();
                 }
             }
             return null;
         }
 
-        public WebRequestToolHeader add(string str, string str2)
+        public WebRequestToolHeader add(string name, string value)
         {
             // A null value is stored as an empty string; the name is kept as given, the value
             // trimmed.
-            string a = this.checkValue(str, str2);
-            this._namesAndValues.Add(str);
-            this._namesAndValues.Add(a.Trim());
+            string checkedValue = this.checkValue(name, value);
+            this._namesAndValues.Add(name);
+            this._namesAndValues.Add(checkedValue.Trim());
             return this;
         }
 
-        public WebRequestToolHeader set(string str, string str2)
+        public WebRequestToolHeader set(string name, string value)
         {
-            this.removeAll(str);
-            this.add(str, str2);
+            this.removeAll(name);
+            this.add(name, value);
             return this;
         }
 
-        public WebRequestToolHeader removeAll(string str)
+        public WebRequestToolHeader removeAll(string name)
         {
             // Removing a pair shifts later entries down by two, so the index steps back to recheck
             // the same slot.
-            for (int a = 0; a < this._namesAndValues.Count; a += 2)
+            for (int i = 0; i < this._namesAndValues.Count; i += 2)
             {
-                if (str.Equals(this._namesAndValues[a].ToString(), StringComparison.InvariantCultureIgnoreCase))
+                if (name.Equals(this._namesAndValues[i].ToString(), StringComparison.InvariantCultureIgnoreCase))
                 {
-                    this._namesAndValues.RemoveAt(a);
-                    this._namesAndValues.RemoveAt(a);
-                    a -= 2;
+                    this._namesAndValues.RemoveAt(i);
+                    this._namesAndValues.RemoveAt(i);
+                    i -= 2;
                 }
             }
             return this;
@@ -84,20 +84,20 @@ namespace UtilsCommon
             {
                 return "[]";
             }
-            StringBuilder a = new StringBuilder();
-            a.Append("[\n ");
-            for (int b = 0; b < this._namesAndValues.Count; b += 2)
+            StringBuilder builder = new StringBuilder();
+            builder.Append("[\n ");
+            for (int i = 0; i < this._namesAndValues.Count; i += 2)
             {
-                if (b > 0)
+                if (i > 0)
                 {
-                    a.Append(",\n ");
+                    builder.Append(",\n ");
                 }
-                a.Append(this._namesAndValues[b]);
-                a.Append(':');
-                a.Append(this._namesAndValues[b + 1]);
+                builder.Append(this._namesAndValues[i]);
+                builder.Append(':');
+                builder.Append(this._namesAndValues[i + 1]);
             }
-            a.Append("\n]");
-            return a.ToString();
+            builder.Append("\n]");
+            return builder.ToString();
         }
     }
 }
