@@ -3,15 +3,15 @@ using System.Collections.Generic;
 using System.Net;
 
 namespace UtilsCommon {
-    /**
-     * host timeout (default 5000ms)
-     */
+    /// <summary>
+    /// Each instance holds one request. Setters return this for chaining, and send stores the
+    /// result for later calls.
+    /// </summary>
     public class WebRequestTool {
 
-        /// <summary>
-        /// Each instance holds one request. Setters return this for chaining, and send stores the
-        /// result for later calls.
-        /// </summary>
+        /**
+         * host timeout (default 5000ms)
+         */
         private static int DEFAULT_TIMEOUT_MILLIS = 5000;
 
         private int _timeoutMillis;
